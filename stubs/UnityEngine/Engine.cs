@@ -13,6 +13,7 @@ namespace UnityEngine
         private readonly int _id = ++_lastId;
         public string name { get; set; }
         public int GetInstanceID() { return _id; }
+        public override string ToString() { return name; }
         public static implicit operator bool(Object o) { return o != null; }
         public static T FindObjectOfType<T>() where T : Object { return Host.Active<T>().FirstOrDefault(); }
     }
@@ -91,12 +92,13 @@ namespace UnityEngine
             get { return _parent; }
             set
             {
-                var pose = Tuple.Create(position, rotation);
+                Vector3 worldPosition = position;
+                Quaternion worldRotation = rotation;
                 _parent?.Children.Remove(this);
                 _parent = value;
                 _parent?.Children.Add(this);
-                position = pose.Item1;
-                rotation = pose.Item2;
+                position = worldPosition;
+                rotation = worldRotation;
             }
         }
     }
