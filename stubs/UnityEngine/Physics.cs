@@ -95,7 +95,8 @@ namespace UnityEngine
             {
                 var from = body.transform.position;
                 body.transform.position = from + body.velocity * Time.deltaTime;
-                var contacts = Solids.Where(c => c.Body == body).SelectMany(mine => Solids.Where(c => c.Body != body && c.Overlaps(mine)).Select(other => Tuple.Create(mine, other))).ToList();
+                var solids = Solids;
+                var contacts = solids.Where(c => c.Body == body).SelectMany(mine => solids.Where(c => c.Body != body && c.Overlaps(mine)).Select(other => Tuple.Create(mine, other))).ToList();
                 foreach (var contact in contacts)
                 {
                     var other = contact.Item2.Body;
