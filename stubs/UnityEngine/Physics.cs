@@ -114,7 +114,7 @@ namespace UnityEngine
             }
             foreach (var trigger in Host.Active<BoxCollider>().Where(c => c.isTrigger))
             {
-                foreach (var other in Solids.Where(c => c.Body != null && c.Body != trigger.Body))
+                foreach (var other in Solids.Where(c => c.Body != trigger.Body))
                 {
                     var pair = Tuple.Create<Collider, Collider>(trigger, other);
                     if (!trigger.Overlaps(other)) Triggered.Remove(pair);

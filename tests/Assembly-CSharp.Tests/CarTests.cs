@@ -108,19 +108,22 @@ public class CarTests
     }
 
     [Fact]
-    public void DamageShowsOnTheLabelAndZeroHpBreaksTheAiCar()
+    public void DamageShowsOnTheLabelAndZeroHpBreaksTheAiCarOnce()
     {
         var gameController = new GameObject("GameController").AddComponent<GameController>();
         var ai = Arena.AiCar("Enemy", Vector3.zero, 0f);
         var health = ai.CarDriver.GetComponent<CarHealth>();
         var label = ai.CarDriver.GetComponentInChildren<InfoLabel>().Text;
+        health.MaxHp = 200f;
         Host.Step();
+        Assert.Equal("HP 200/200", label.text);
         health.ApplyDamage(30f);
-        Assert.Equal("HP 70/100", label.text);
-        health.ApplyDamage(100f);
-        Assert.Equal("HP 0/100", label.text);
+        Assert.Equal("HP 170/200", label.text);
+        health.ApplyDamage(200f);
+        Assert.Equal("HP 0/200", label.text);
         Assert.Equal(0f, ai.CarDriver.GetComponent<EngineController>().EngineHealth);
         Assert.False(ai.gameObject.activeInHierarchy);
+        health.ApplyDamage(10f);
         Assert.Equal(1, gameController.EnemiesDestroyed);
         ai.CarDriver.ThrottleInput = 1f;
         Host.Run(1f);

@@ -6,7 +6,8 @@ public class AiSensor : MonoBehaviour
 
     private void OnTriggerEnter(Collider other)
     {
-        var target = other.transform.ParentWithRigid().GetComponent<AiTarget>();
+        var hitTransform = other.transform.ParentWithRigid();
+        var target = hitTransform != null ? hitTransform.GetComponent<AiTarget>() : null;
         if (target != null)
         {
             CarAi.TargetInSensor(target);

@@ -27,7 +27,7 @@ public class CarHealth : MonoBehaviour
     private void Start()
     {
         _gameController = FindObjectOfType<GameController>();
-        _currentHp = 100;
+        _currentHp = MaxHp;
         _engine = GetComponentInChildren<EngineController>();
         _carAi = GetComponentInChildren<CarAi>();
         if (InfoLabel == null)
@@ -110,9 +110,10 @@ public class CarHealth : MonoBehaviour
     public void ApplyDamage(float damage)
     {
         Log("Got damage = " + damage);
+        var wasAlive = _currentHp > 0;
         _currentHp -= damage;
         _currentHp = Mathf.Max(_currentHp, 0);
-        if (_currentHp == 0)
+        if (wasAlive && _currentHp == 0)
         {
             BreakTheCar();
         }
