@@ -228,11 +228,11 @@ public class CarAi : MonoBehaviour
             velocity = 5;                                               //        ||
         var sideShootWidth = velocity*offset*2;                         //        ||
 
-        var r60Angle = 57.295781f * Mathf.Atan(3/velocity); // c учетом поворота вправо на полосу движения 30градусов в сторону без толчья!!!!!!!!!!!!!!!!!!!!!!!!!! 
-        var r30Angle = 57.295781f * Mathf.Atan(6/velocity);
+        var r60Angle = Mathf.Rad2Deg * Mathf.Atan(3/velocity); // c учетом поворота вправо на полосу движения 30градусов в сторону без толчья!!!!!!!!!!!!!!!!!!!!!!!!!! 
+        var r30Angle = Mathf.Rad2Deg * Mathf.Atan(6/velocity);
 
-        var r60Distanse = velocity / Mathf.Cos(0.01745329251994f*r60Angle) * offset;
-        var r30Distanse = velocity / Mathf.Cos(0.01745329251994f*r30Angle) * offset;
+        var r60Distanse = velocity / Mathf.Cos(Mathf.Deg2Rad*r60Angle) * offset;
+        var r30Distanse = velocity / Mathf.Cos(Mathf.Deg2Rad*r30Angle) * offset;
         if (IsDebug)
         {
             Debug.DrawRay(transform.position, Quaternion.AngleAxis(r30Angle, transform.up) * forward * r30Distanse, Color.white);
