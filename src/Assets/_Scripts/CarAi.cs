@@ -344,7 +344,7 @@ public class CarAi : MonoBehaviour
     private bool CarRaycast(out RaycastHit hit, float angle, float distance)
     {
         var forward = transform.TransformDirection(Vector3.forward);
-        return Physics.Raycast(transform.position, Quaternion.AngleAxis(angle, transform.up)*forward, out hit, distance, (int)RaycastLayers);
+        return Physics.Raycast(transform.position, Quaternion.AngleAxis(angle, transform.up)*forward, out hit, distance, RaycastLayers);
     }
 
     private void DrawHitRay(float angle, float distance)
